@@ -65,11 +65,12 @@ namespace GreenScreen.Tests
 		}
 
 		/// <summary>Creates and shows the form as Main does, which raises Load.</summary>
-		Container Start()
+		void Start()
 		{
+			if (form != null)
+				form.Dispose();
 			form = new Container();
 			form.Show();
-			return form;
 		}
 
 		T Get<T>(string name)
@@ -171,17 +172,26 @@ namespace GreenScreen.Tests
 		}
 
 		[Fact]
-		public void UnknownStoredModesShowAsHighAndStandby()
+		public void SettingsMapStoredModesAndUnknownOnesToHighAndStandby()
 		{
-			Store(5, 7, true, true, false);
-			Start();
+			int[] sensitivities = { 1, 3, 6, 5 };
+			int[] powerModes = { 1, 2, 7, 2 };
+			string[] levels = { "High", "Medium", "Low", "High" };
+			string[] actions = { "Monitor Standby", "Monitor Off", "Monitor Standby", "Monitor Off" };
+			int[] storedSensitivities = { 1, 3, 6, 1 };
+			int[] storedPowerModes = { 1, 2, 1, 2 };
+			for (int i = 0; i < sensitivities.Length; i++)
+			{
+				Store(sensitivities[i], powerModes[i], true, true, false);
+				Start();
 
-			Get<MenuItem>("menuItem3").PerformClick();
+				Get<MenuItem>("menuItem3").PerformClick();
 
-			Assert.Equal("High", Get<ComboBox>("cboSensitivity").Text);
-			Assert.Equal("Monitor Standby", Get<ComboBox>("cboPowerMode").Text);
-			Assert.Equal(1, Get<int>("greenSpotSensivity"));
-			Assert.Equal(1, Get<int>("greenSpotPowerMode"));
+				Assert.Equal(levels[i], Get<ComboBox>("cboSensitivity").Text);
+				Assert.Equal(actions[i], Get<ComboBox>("cboPowerMode").Text);
+				Assert.Equal(storedSensitivities[i], Get<int>("greenSpotSensivity"));
+				Assert.Equal(storedPowerModes[i], Get<int>("greenSpotPowerMode"));
+			}
 		}
 
 		[Fact]
