@@ -86,6 +86,8 @@ namespace Standby
 		public static extern bool SwitchDesktop();
 		[DllImport("user32.dll")]
 		public static extern int OpenInputDesktop(int dwFlags, bool Inherit, int AccessFlags);
+		[DllImport("user32.dll")]
+		public static extern bool CloseDesktop(int hDesktop);
 
 		public Container()
 		{
@@ -707,6 +709,10 @@ namespace Standby
 					// Any tick outside an enabled corner restarts the count, so the delay needs
 					// consecutive ticks.
 					greenSpotCounter = 0;
+				}
+				if (lockWorkstation == true)
+				{
+					CloseDesktop(hDesktop);
 				}
 			}
 		}

@@ -40,3 +40,9 @@ int OpenInputDesktop(int dwFlags, int Inherit, int AccessFlags)
 	logCall("OpenInputDesktop(%d, %d, %d)", dwFlags, Inherit, AccessFlags);
 	return 1;
 }
+
+int CloseDesktop(int hDesktop)
+{
+	logCall("CloseDesktop(%d)", hDesktop);
+	return 1;
+}

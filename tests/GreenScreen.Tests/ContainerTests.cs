@@ -294,7 +294,7 @@ namespace GreenScreen.Tests
 		}
 
 		[Fact]
-		public void LockingOpensInputDesktopAndLocksAfterThePowerCommand()
+		public void LockingOpensInputDesktopLocksAfterThePowerCommandAndClosesTheDesktop()
 		{
 			Store(1, 1, true, true, false);
 			Start();
@@ -305,9 +305,11 @@ namespace GreenScreen.Tests
 			Tick();
 			Assert.Equal(new[] {
 				"OpenInputDesktop(0, 0, 1)",
+				"CloseDesktop(1)",
 				"OpenInputDesktop(0, 0, 1)",
 				"SendMessage(0xFFFF, 0x112, 0xF170, 1)",
-				"LockWorkstation()" }, Logged());
+				"LockWorkstation()",
+				"CloseDesktop(1)" }, Logged());
 		}
 
 		[Fact]
