@@ -88,6 +88,8 @@ namespace Standby
 		public static extern int OpenInputDesktop(int dwFlags, bool Inherit, int AccessFlags);
 		[DllImport("user32.dll")]
 		public static extern bool CloseDesktop(int hDesktop);
+		[DllImport("user32.dll")]
+		public static extern bool DestroyIcon(IntPtr hIcon);
 
 		public Container()
 		{
@@ -462,7 +464,9 @@ namespace Standby
 			// the same indices.
 			oBitmap = (Bitmap)trayImages.Images[0];
 
-			trayIcon.Icon =  System.Drawing.Icon.FromHandle(oBitmap.GetHicon());        
+			IntPtr hIcon = oBitmap.GetHicon();
+			trayIcon.Icon = (System.Drawing.Icon)System.Drawing.Icon.FromHandle(hIcon).Clone();
+			DestroyIcon(hIcon);
 
 			loadRegistryKeys();
 		}
@@ -547,7 +551,9 @@ namespace Standby
 					ImageConverter oConverter = new ImageConverter();
 					Bitmap oBitmap;
 					oBitmap = (Bitmap)trayImages.Images[0];
-					trayIcon.Icon = System.Drawing.Icon.FromHandle(oBitmap.GetHicon());
+					IntPtr hIcon = oBitmap.GetHicon();
+					trayIcon.Icon = (System.Drawing.Icon)System.Drawing.Icon.FromHandle(hIcon).Clone();
+					DestroyIcon(hIcon);
 				}
 				else
 				{
@@ -556,7 +562,9 @@ namespace Standby
 					ImageConverter oConverter = new ImageConverter();
 					Bitmap oBitmap;
 					oBitmap = (Bitmap)trayImages.Images[1];
-					trayIcon.Icon =  System.Drawing.Icon.FromHandle(oBitmap.GetHicon());        
+					IntPtr hIcon = oBitmap.GetHicon();
+					trayIcon.Icon = (System.Drawing.Icon)System.Drawing.Icon.FromHandle(hIcon).Clone();
+					DestroyIcon(hIcon);
 				}
 
 				// lock work station
@@ -768,14 +776,18 @@ namespace Standby
 				menuItem1.Text = "Disable";
 				cursorMonitor.Enabled = true;
 				oBitmap = (Bitmap)trayImages.Images[0];
-				trayIcon.Icon =  System.Drawing.Icon.FromHandle(oBitmap.GetHicon());        
+				IntPtr hIcon = oBitmap.GetHicon();
+				trayIcon.Icon = (System.Drawing.Icon)System.Drawing.Icon.FromHandle(hIcon).Clone();
+				DestroyIcon(hIcon);
 			}
 			else
 			{
 				menuItem1.Text = "Enable";
 				cursorMonitor.Enabled = false;
 				oBitmap = (Bitmap)trayImages.Images[1];
-				trayIcon.Icon =  System.Drawing.Icon.FromHandle(oBitmap.GetHicon());        
+				IntPtr hIcon = oBitmap.GetHicon();
+				trayIcon.Icon = (System.Drawing.Icon)System.Drawing.Icon.FromHandle(hIcon).Clone();
+				DestroyIcon(hIcon);
 			}
 
 			// The key is created by loadRegistryKeys on first run; OpenSubKey returns null if it

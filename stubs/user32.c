@@ -2,8 +2,8 @@
  * Stand-in for user32.dll, which is Windows itself: monitor power and the session lock belong to
  * the host and the monitor, so nothing here acts on them. Built into libuser32.so beside
  * GreenScreen.exe, where Mono looks for the [DllImport("user32.dll")] calls of Standby.Container.
- * Each call writes one line naming itself and its arguments to standard error, or appends it to
- * the file named by the environment variable USER32_LOG when that is set.
+ * Each call but DestroyIcon writes one line naming itself and its arguments to standard error, or
+ * appends it to the file named by the environment variable USER32_LOG when that is set.
  */
 #include <stdarg.h>
 #include <stdio.h>
@@ -44,5 +44,12 @@ int OpenInputDesktop(int dwFlags, int Inherit, int AccessFlags)
 int CloseDesktop(int hDesktop)
 {
 	logCall("CloseDesktop(%d)", hDesktop);
+	return 1;
+}
+
+/* Under Mono the handle comes from Mono's own System.Drawing, not from a host window system, so
+ * there is nothing here to free and nothing is logged. */
+int DestroyIcon(void *hIcon)
+{
 	return 1;
 }
