@@ -458,7 +458,6 @@ namespace Standby
 			cboSensitivity.DropDownStyle = ComboBoxStyle.DropDownList;
 			cboPowerMode.DropDownStyle = ComboBoxStyle.DropDownList;
 
-			ImageConverter oConverter = new ImageConverter();
 			Bitmap oBitmap;
 			// Image 0 is the enabled tray icon and image 1 the disabled one; toggleEnabled uses
 			// the same indices.
@@ -548,7 +547,6 @@ namespace Standby
 				{
 					menuItem1.Text = "Disable";
 					cursorMonitor.Enabled = true;
-					ImageConverter oConverter = new ImageConverter();
 					Bitmap oBitmap;
 					oBitmap = (Bitmap)trayImages.Images[0];
 					IntPtr hIcon = oBitmap.GetHicon();
@@ -559,7 +557,6 @@ namespace Standby
 				{
 					menuItem1.Text = "Enable";
 					cursorMonitor.Enabled = false;
-					ImageConverter oConverter = new ImageConverter();
 					Bitmap oBitmap;
 					oBitmap = (Bitmap)trayImages.Images[1];
 					IntPtr hIcon = oBitmap.GetHicon();
@@ -766,7 +763,6 @@ namespace Standby
 		}
 		private void toggleEnabled()
 		{
-			ImageConverter oConverter = new ImageConverter();
 			Bitmap oBitmap;
 
 			// The menu text holds the enabled state: "Enable" means monitoring is currently off.
