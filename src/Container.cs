@@ -454,7 +454,7 @@ namespace Standby
 		{
 			this.WindowState = FormWindowState.Minimized;
 			this.Visible = false;
-			lblBuild.Text = "Build " + Application.ProductVersion.ToString();
+			lblBuild.Text = "Build " + Application.ProductVersion;
 			cboSensitivity.DropDownStyle = ComboBoxStyle.DropDownList;
 			cboPowerMode.DropDownStyle = ComboBoxStyle.DropDownList;
 
@@ -666,7 +666,7 @@ namespace Standby
 						// low power and 2 switches it off, matching greenSpotPowerMode. The
 						// counter is not reset here, so this repeats on every tick while the
 						// pointer stays in the corner.
-						SendMessage((IntPtr)0xFFFF,0x0112,0xF170,(uint)greenSpotPowerMode).ToString();
+						SendMessage((IntPtr)0xFFFF,0x0112,0xF170,(uint)greenSpotPowerMode);
 						if (lockWorkstation == true)
 						{
 							LockWorkstation();
@@ -678,7 +678,7 @@ namespace Standby
 					greenSpotCounter++;
 					if (greenSpotCounter > greenSpotSensivity)
 					{
-						SendMessage((IntPtr)0xFFFF,0x0112,0xF170,(uint)greenSpotPowerMode).ToString();
+						SendMessage((IntPtr)0xFFFF,0x0112,0xF170,(uint)greenSpotPowerMode);
 						if (lockWorkstation == true)
 						{
 							LockWorkstation();
@@ -690,7 +690,7 @@ namespace Standby
 					greenSpotCounter++;
 					if (greenSpotCounter > greenSpotSensivity)
 					{
-						SendMessage((IntPtr)0xFFFF,0x0112,0xF170,(uint)greenSpotPowerMode).ToString();
+						SendMessage((IntPtr)0xFFFF,0x0112,0xF170,(uint)greenSpotPowerMode);
 						if (lockWorkstation == true)
 						{
 							LockWorkstation();
@@ -702,7 +702,7 @@ namespace Standby
 					greenSpotCounter++;
 					if (greenSpotCounter > greenSpotSensivity)
 					{
-						SendMessage((IntPtr)0xFFFF,0x0112,0xF170,(uint)greenSpotPowerMode).ToString();
+						SendMessage((IntPtr)0xFFFF,0x0112,0xF170,(uint)greenSpotPowerMode);
 						if (lockWorkstation == true)
 						{
 							LockWorkstation();
