@@ -55,7 +55,7 @@ namespace Standby
 		/// <summary>
 		/// Ticks the counter must exceed before firing: 1, 3 or 6.
 		/// </summary>
-		private int greenSpotSensivity = 1;
+		private int greenSpotSensitivity = 1;
 		/// <summary>
 		/// Sent as lParam of SC_MONITORPOWER: 1 standby, 2 off.
 		/// </summary>
@@ -513,11 +513,11 @@ namespace Standby
 				// sensitivity
 				if (standBy.GetValue("Sensitivity") != null)
 				{
-					greenSpotSensivity = (int)standBy.GetValue("Sensitivity");
+					greenSpotSensitivity = (int)standBy.GetValue("Sensitivity");
 				}
 				else
 				{
-					standBy.SetValue("Sensitivity",greenSpotSensivity);
+					standBy.SetValue("Sensitivity",greenSpotSensitivity);
 				}
 
 				// power mode
@@ -656,10 +656,10 @@ namespace Standby
 				if ((Cursor.Position.X <= 1) && (Cursor.Position.Y <= 1) && (greenSpotUpperLeft == true))
 				{
 					greenSpotCounter++;
-					// The corner must be held for more than greenSpotSensivity one-second ticks.
+					// The corner must be held for more than greenSpotSensitivity one-second ticks.
 					// High (1) fires on the second tick, about 2 s; Medium (3) after about 4 s;
 					// Low (6) after about 7 s.
-					if (greenSpotCounter > greenSpotSensivity)
+					if (greenSpotCounter > greenSpotSensitivity)
 					{
 						// Broadcasts WM_SYSCOMMAND (0x0112) with SC_MONITORPOWER (0xF170) to all
 						// top-level windows (HWND_BROADCAST, 0xFFFF). lParam 1 puts the monitor in
@@ -676,7 +676,7 @@ namespace Standby
 				else if ((Cursor.Position.X >= xPos) && (Cursor.Position.Y <= 1) && (greenSpotUpperRight == true))
 				{		
 					greenSpotCounter++;
-					if (greenSpotCounter > greenSpotSensivity)
+					if (greenSpotCounter > greenSpotSensitivity)
 					{
 						SendMessage((IntPtr)0xFFFF,0x0112,0xF170,(uint)greenSpotPowerMode);
 						if (lockWorkstation == true)
@@ -688,7 +688,7 @@ namespace Standby
 				else if ((Cursor.Position.X <= 1) && (Cursor.Position.Y >= yPos) && (greenSpotLowerLeft == true))
 				{		
 					greenSpotCounter++;
-					if (greenSpotCounter > greenSpotSensivity)
+					if (greenSpotCounter > greenSpotSensitivity)
 					{
 						SendMessage((IntPtr)0xFFFF,0x0112,0xF170,(uint)greenSpotPowerMode);
 						if (lockWorkstation == true)
@@ -700,7 +700,7 @@ namespace Standby
 				else if ((Cursor.Position.X >= xPos) && (Cursor.Position.Y >= yPos) && (greenSpotLowerRight == true))
 				{		
 					greenSpotCounter++;
-					if (greenSpotCounter > greenSpotSensivity)
+					if (greenSpotCounter > greenSpotSensitivity)
 					{
 						SendMessage((IntPtr)0xFFFF,0x0112,0xF170,(uint)greenSpotPowerMode);
 						if (lockWorkstation == true)
@@ -800,7 +800,7 @@ namespace Standby
 		{
 			// settings
 			Microsoft.Win32.RegistryKey standBy = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\MellaTor\GreenScreen",true);
-			standBy.SetValue("Sensitivity",greenSpotSensivity);
+			standBy.SetValue("Sensitivity",greenSpotSensitivity);
 			standBy.SetValue("PowerMode",greenSpotPowerMode);
 			standBy.SetValue("LockWorkstation",lockWorkstation);
 			standBy.SetValue("UpperLeft",greenSpotUpperLeft);
@@ -862,7 +862,7 @@ namespace Standby
 			// Setting SelectedIndex raises SelectedIndexChanged, which writes the field back. An
 			// unknown stored sensitivity therefore becomes High (1), and an unknown power mode
 			// becomes Monitor Standby (1).
-			switch (greenSpotSensivity)
+			switch (greenSpotSensitivity)
 			{
 				case 1:
 					cboSensitivity.SelectedIndex = 2;
@@ -1007,13 +1007,13 @@ namespace Standby
 			switch (x)
 			{
 				case "Low":
-					greenSpotSensivity = 6;
+					greenSpotSensitivity = 6;
 					break;
 				case "Medium":
-					greenSpotSensivity = 3;
+					greenSpotSensitivity = 3;
 					break;
 				case "High":
-					greenSpotSensivity = 1;
+					greenSpotSensitivity = 1;
 					break;
 			}
 		}

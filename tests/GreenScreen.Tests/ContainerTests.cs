@@ -143,7 +143,7 @@ namespace GreenScreen.Tests
 
 			Assert.False(Get<Timer>("cursorMonitor").Enabled);
 			Assert.Equal("Enable", Get<MenuItem>("menuItem1").Text);
-			Assert.Equal(6, Get<int>("greenSpotSensivity"));
+			Assert.Equal(6, Get<int>("greenSpotSensitivity"));
 			Assert.Equal(2, Get<int>("greenSpotPowerMode"));
 			Assert.False(Get<bool>("greenSpotUpperLeft"));
 			Assert.True(Get<bool>("greenSpotUpperRight"));
@@ -189,7 +189,7 @@ namespace GreenScreen.Tests
 
 				Assert.Equal(levels[i], Get<ComboBox>("cboSensitivity").Text);
 				Assert.Equal(actions[i], Get<ComboBox>("cboPowerMode").Text);
-				Assert.Equal(storedSensitivities[i], Get<int>("greenSpotSensivity"));
+				Assert.Equal(storedSensitivities[i], Get<int>("greenSpotSensitivity"));
 				Assert.Equal(storedPowerModes[i], Get<int>("greenSpotPowerMode"));
 			}
 		}
