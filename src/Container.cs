@@ -624,11 +624,11 @@ namespace Standby
 				standBy.Flush();
 				standBy.Close();
 			}
-			catch (Exception b)
+			catch (Exception ex)
 			{
 				// An exception skips the remaining reads, so fields not yet loaded keep their
 				// defaults.
-				MessageBox.Show(b.Message);
+				MessageBox.Show(ex.Message);
 			}
 		}
 		private void cursorMonitor_Tick(object sender, System.EventArgs e)
